@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using Xunit;
 
@@ -28,7 +29,7 @@ public class AutoUpdateManifestTests : ProgramRunner
         var big = Assert.Single(manifest.GetProperty("files").EnumerateArray(),
             f => f.GetProperty("path").GetString() == "data/big.pak");
         Assert.Equal(2000, big.GetProperty("size").GetInt64());
-        Assert.Equal(Convert.ToHexStringLower(MD5.HashData(File.ReadAllBytes(Path.Combine(Dir, "game/data/big.pak")))),
+        Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(new string('x', 2000)))),
             big.GetProperty("md5").GetString());
 
         // A second run leaves the first run's manifest.json out.

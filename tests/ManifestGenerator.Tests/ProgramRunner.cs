@@ -30,12 +30,11 @@ public abstract class ProgramRunner : IDisposable
         return (process.ExitCode, output + error.Result);
     }
 
-    protected string WriteFile(string relative, string content)
+    protected void WriteFile(string relative, string content)
     {
         var path = Path.Combine(Dir, relative);
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         File.WriteAllText(path, content);
-        return path;
     }
 
     public void Dispose() => Directory.Delete(Dir, true);
