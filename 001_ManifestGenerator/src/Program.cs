@@ -56,13 +56,16 @@ internal class Program
 
         var files = new List<ManifestFileEntry>();
         var totalSize = 0L;
+        var outputPath = Path.GetFullPath(output);
 
         foreach (var filePath in filePaths)
         {
                 var fi = new FileInfo(filePath);
             // Excludes match the bare file name only, ignoring case, so an excluded name is
-            // skipped in every subfolder.
-            if (excludes.Any(e => string.Equals(fi.Name, e, StringComparison.OrdinalIgnoreCase)))
+            // skipped in every subfolder. The output file itself is skipped too, so an earlier
+            // manifest in the scanned tree is not listed with the size and hash it is about to lose.
+            if (excludes.Any(e => string.Equals(fi.Name, e, StringComparison.OrdinalIgnoreCase))
+                || string.Equals(filePath, outputPath, StringComparison.OrdinalIgnoreCase))
                 continue;
 
             // GetRelativePath yields OS separators; forcing '/' keeps manifest paths the same on

@@ -18,7 +18,7 @@ namespace ManifestGenerator;
 /// </summary>
 internal class Program
 {
-    // Arquivos que NÃO devem entrar no manifesto
+    // Arquivos e pastas que NÃO devem entrar no manifesto
     private static readonly string[] ExcludedNames =
     [
         "manifest.json",
@@ -34,7 +34,7 @@ internal class Program
 
         string? sourceDir = GetArg(args, "--source") ?? AskFolder("Pasta com os arquivos do jogo/patch");
         // Default output goes inside the scanned folder; ExcludedNames keeps "manifest.json" out
-        // of a later run's entries.
+        // of a later run's entries, and the output file is left out under any name.
         string? outputFile = GetArg(args, "--output") ?? Path.Combine(sourceDir!, "manifest.json");
         string? version = GetArg(args, "--version");
 
@@ -55,7 +55,11 @@ internal class Program
 
         var files = Directory
             .EnumerateFiles(sourceDir, "*", SearchOption.AllDirectories)
-            .Where(f => !ExcludedNames.Contains(Path.GetFileName(f), StringComparer.OrdinalIgnoreCase))
+            // Every part of the relative path is compared, so a file inside an excluded folder such
+            // as ".git" is left out too.
+            .Where(f => !Path.GetRelativePath(sourceDir, f).Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
+                .Any(name => ExcludedNames.Contains(name, StringComparer.OrdinalIgnoreCase)))
+            .Where(f => !string.Equals(Path.GetFullPath(f), Path.GetFullPath(outputFile), StringComparison.OrdinalIgnoreCase))
             .ToList();
 
         Console.WriteLine($"Encontrados {files.Count} arquivo(s). Calculando hashes...\n");

@@ -15,6 +15,7 @@ public class AutoUpdateManifestTests : ProgramRunner
         WriteFile("game/readme.txt", "0123456789");
         WriteFile("game/data/Thumbs.db", "skip");
         WriteFile("game/desktop.ini", "skip");
+        WriteFile("game/.git/HEAD", "skip");
 
         var (code, output) = Run("AutoUpdateManifestGenerator", null, "--source", "game", "--version", "7");
 
@@ -32,9 +33,10 @@ public class AutoUpdateManifestTests : ProgramRunner
         Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(new string('x', 2000)))),
             big.GetProperty("md5").GetString());
 
-        // A second run leaves the first run's manifest.json out.
-        Run("AutoUpdateManifestGenerator", null, "--source", "game");
-        var again = JsonDocument.Parse(File.ReadAllText(Path.Combine(Dir, "game/manifest.json"))).RootElement;
+        // Later runs leave the first run's manifest.json and their own earlier output out.
+        Run("AutoUpdateManifestGenerator", null, "--source", "game", "--output", "game/update.json");
+        Run("AutoUpdateManifestGenerator", null, "--source", "game", "--output", "game/update.json");
+        var again = JsonDocument.Parse(File.ReadAllText(Path.Combine(Dir, "game/update.json"))).RootElement;
         Assert.Equal(2, again.GetProperty("totalFiles").GetInt32());
     }
 

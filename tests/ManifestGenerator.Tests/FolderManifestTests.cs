@@ -36,12 +36,16 @@ public class FolderManifestTests : ProgramRunner
         Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes("ggg"))),
             files[3].GetProperty("md5").GetString());
 
-        // Without options it scans the working folder and writes manifest.json there.
+        // Without options it scans the working folder and writes manifest.json there; a second
+        // run leaves the first run's manifest.json out.
+        Run("ManifestGenerator", null);
         Assert.Equal(0, Run("ManifestGenerator", null).Code);
         var defaults = JsonDocument.Parse(File.ReadAllText(Path.Combine(Dir, "manifest.json"))).RootElement;
         Assert.Equal("0.0.0", defaults.GetProperty("version").GetString());
         Assert.Contains(defaults.GetProperty("files").EnumerateArray(),
             f => f.GetProperty("path").GetString() == "tree/sub/A.TXT");
+        Assert.DoesNotContain(defaults.GetProperty("files").EnumerateArray(),
+            f => f.GetProperty("path").GetString() == "manifest.json");
     }
 
     [Fact]
