@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ManifestGenerator.Tests;
 
-/// <summary>Part 002: the auto-update manifest generator.</summary>
+/// <summary>AutoUpdateManifestGenerator: the auto-update manifest generator.</summary>
 public class AutoUpdateManifestTests : ProgramRunner
 {
     [Fact]

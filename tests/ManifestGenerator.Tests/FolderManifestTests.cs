@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ManifestGenerator.Tests;
 
-/// <summary>Part 001: the folder manifest tool.</summary>
+/// <summary>ManifestGenerator: the folder manifest tool.</summary>
 public class FolderManifestTests : ProgramRunner
 {
     [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ManifestGenerator.Tests;
 
-/// <summary>Part 002: the Win32 application manifest command.</summary>
+/// <summary>ManifestBuilder: the Win32 application manifest command.</summary>
 public class ManifestBuilderTests : ProgramRunner
 {
     private static readonly XNamespace Asm = "urn:schemas-microsoft-com:asm.v1";
