@@ -1,7 +1,5 @@
 using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace ManifestGenerator;
 
@@ -60,7 +58,7 @@ internal class Program
 
         foreach (var filePath in filePaths)
         {
-                var fi = new FileInfo(filePath);
+            var fi = new FileInfo(filePath);
             // Excludes match the bare file name only, ignoring case, so an excluded name is
             // skipped in every subfolder. The output file itself is skipped too, so an earlier
             // manifest in the scanned tree is not listed with the size and hash it is about to lose.
